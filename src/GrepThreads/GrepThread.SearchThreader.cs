@@ -1,0 +1,80 @@
+using System;
+using System.Threading;
+using Microsoft.Win32;
+
+namespace GrepThread
+{
+	public class SearchThreader : Grep.Grep
+	{
+		Thread tt;
+		String SearchText, PathText, FileMaskText;
+		tGrepOptions Options;
+		int FTotalCount;
+		string FFound;
+		Delegate FNotification;
+		Exception FSearchException;
+
+		public SearchThreader(Delegate aNotificationMethod, string aSearchText, string aPathText, string aFileMaskText, tGrepOptions options)
+		{
+			FNotification = aNotificationMethod;
+			SearchText = aSearchText;
+			PathText = aPathText;
+			FileMaskText = aFileMaskText;
+			Options = options;
+			FFound = "";
+			FTotalCount = 0;
+			FSearchException = null;
+		}
+
+		public string Found
+		{
+			get
+			{
+				return FFound;
+			}
+		}
+
+		public int TotalCount
+		{
+			get
+			{
+				return FTotalCount;
+			}
+		}
+
+		public Exception SearchException
+		{
+			get
+			{
+				return FSearchException;
+			}
+		}
+
+		public void RunInThread()
+		{
+			this.tt = new Thread(new ThreadStart(this.Body));
+			this.tt.Start();
+		}
+
+		public void Abort() 
+		{
+			this.tt.Abort();
+			// wait for the thread to terminate
+			this.tt.Join();
+		}
+
+		private void Body()
+		{
+			try
+			{
+				FFound = Grep.Grep.Find(SearchText, PathText, FileMaskText, Options, out FTotalCount);
+			}
+			catch (Exception e)
+			{
+				FSearchException = e;
+			}
+			if (this.FNotification != null)
+				SystemEvents.InvokeOnEventsThread(FNotification);
+		}
+	} // SearchThreader
+}
