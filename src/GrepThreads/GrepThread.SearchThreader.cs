@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using Microsoft.Win32;
 
 namespace GrepThread
 {
@@ -13,6 +12,7 @@ namespace GrepThread
 		string FFound;
 		Delegate FNotification;
 		Exception FSearchException;
+		SynchronizationContext FContext;
 
 		public SearchThreader(Delegate aNotificationMethod, string aSearchText, string aPathText, string aFileMaskText, tGrepOptions options)
 		{
@@ -24,6 +24,7 @@ namespace GrepThread
 			FFound = "";
 			FTotalCount = 0;
 			FSearchException = null;
+			FContext = SynchronizationContext.Current ?? new SynchronizationContext();
 		}
 
 		public string Found
@@ -74,7 +75,7 @@ namespace GrepThread
 				FSearchException = e;
 			}
 			if (this.FNotification != null)
-				SystemEvents.InvokeOnEventsThread(FNotification);
+				FContext.Post(delegate { FNotification.DynamicInvoke(this, EventArgs.Empty); }, null);
 		}
 	} // SearchThreader
 }
