@@ -4,8 +4,9 @@ using System.Threading;
 using Xunit;
 using GrepThread;
 
-public class SearchThreaderTests
+public class SearchThreaderTests : IDisposable
 {
+	readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
 	SearchThreader Threader;
 	readonly ManualResetEvent Arrived = new ManualResetEvent(false);
 	object Sender;
@@ -16,24 +17,24 @@ public class SearchThreaderTests
 		Threader.RunInThread();
 	}
 
+	public void Dispose() { Directory.Delete(Dir, true); }
+
 	[Fact]
 	public void NotificationArrivesWithTheResult()
 	{
-		string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-		File.WriteAllText(Path.Combine(dir, "a.txt"), "Hello\nhello\n");
-		Start(dir);
+		File.WriteAllText(Path.Combine(Dir, "a.txt"), "Hello\nhello\n");
+		Start(Dir);
 		Assert.True(Arrived.WaitOne(10000));
 		Assert.Same(Threader, Sender);
 		Assert.Equal(2, Threader.TotalCount);
 		Assert.Contains("a.txt > 2 matches found:", Threader.Found);
 		Assert.Null(Threader.SearchException);
-		Directory.Delete(dir, true);
 	}
 
 	[Fact]
 	public void MissingFolderArrivesAsSearchException()
 	{
-		Start("/no/such/folder");
+		Start(Path.Combine(Dir, "none"));
 		Assert.True(Arrived.WaitOne(10000));
 		Assert.Equal("The directory does not exist!", Threader.SearchException.Message);
 	}
@@ -41,12 +42,10 @@ public class SearchThreaderTests
 	[Fact]
 	public void AbortedSearchNeverNotifies()
 	{
-		string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-		System.Diagnostics.Process.Start("mkfifo", Path.Combine(dir, "block.txt")).WaitForExit();
-		Start(dir);
+		System.Diagnostics.Process.Start("mkfifo", Path.Combine(Dir, "block.txt")).WaitForExit();
+		Start(Dir);
 		Thread.Sleep(300);
 		Threader.Abort();
 		Assert.False(Arrived.WaitOne(1000));
-		Directory.Delete(dir, true);
 	}
 }
