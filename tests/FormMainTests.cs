@@ -112,6 +112,8 @@ public class FormMainTests : IDisposable
 		System.Diagnostics.Process.Start("mkfifo", Path.Combine(Dir, "block.txt")).WaitForExit();
 		Search(Dir, "hello");
 		Thread.Sleep(300);
+		Get<TextBox>("edPattern").Text = "hell"; // no second search while one runs
+		Assert.False(Get<Button>("btnSearch").Enabled);
 		Get<Button>("btnAbort").PerformClick();
 		WaitFor(() => false, 10);
 		Assert.Equal(" Search aborted", Get<StatusBar>("status").Text);

@@ -66,6 +66,9 @@ public class GrepTests : IDisposable
 		Assert.Equal("The directory does not exist!", e.Message);
 	}
 
+	[System.Runtime.InteropServices.DllImport("libc")]
+	static extern int setfsuid(int fsuid);
+
 	[Fact]
 	public void UnreadableFileIsReportedAndTheSearchGoesOn()
 	{
@@ -74,5 +77,12 @@ public class GrepTests : IDisposable
 		string found = Grep.Grep.Find("hello", Root, "*.txt", Opt.goIgnoreCase, out count);
 		Assert.Contains(Root + "/broken.txt > exception: ", found);
 		Assert.Equal(2, count);
+		// a subfolder that the user may not read: this thread reads as nobody, so even root is kept out
+		System.Diagnostics.Process.Start("chmod", "000 " + Directory.CreateDirectory(Path.Combine(Root, "locked")).FullName).WaitForExit();
+		setfsuid(65534);
+		try { found = Grep.Grep.Find("hello", Root, "*.txt", Opt.goRecursive | Opt.goIgnoreCase, out count); }
+		finally { setfsuid(0); System.Diagnostics.Process.Start("chmod", "700 " + Path.Combine(Root, "locked")).WaitForExit(); }
+		Assert.Contains(Root + "/locked > exception: ", found);
+		Assert.Equal(3, count);
 	}
 }

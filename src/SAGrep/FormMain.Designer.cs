@@ -130,7 +130,7 @@ namespace SAGrepApp
 
         private void OnPatternChanged()
         {
-            btnSearch.Enabled = (edPattern.Text.Length > 0);
+            btnSearch.Enabled = (edPattern.Text.Length > 0 && SearchThreader == null);
         }
 
         /// <summary>

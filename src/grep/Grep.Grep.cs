@@ -37,8 +37,16 @@ namespace Grep
 				for (int i=0; i<dirs.GetLength(0); ++i) 
 				{
 					local_count = 0;
-					string sRecursive = RecursiveDirSearch(searchText, dirs[i], fileMaskText, options, ref local_count);
-					if (local_count > 0)
+					string sRecursive;
+					try
+					{
+						sRecursive = RecursiveDirSearch(searchText, dirs[i], fileMaskText, options, ref local_count);
+					}
+					catch (Exception e)
+					{
+						sRecursive = LBREAK + dirs[i] + " > exception: " + InitialException(ref e) + LBREAK + LBREAK;
+					}
+					if (sRecursive.Length > 0)
 						result = result + LBREAK + sRecursive;
 					count = count + local_count;
 				}
