@@ -81,7 +81,7 @@ namespace Grep
 				while ((Line = sr.ReadLine()) != null) 
 				{
 					line_counter++;
-					if ( (((int)options) & (int)tGrepOptions.goRegularExpressions) > 0 ? regex.IsMatch(Line) : NonregularMatch (Line, searchText, (((int)options) & (int)tGrepOptions.goIgnoreCase) > 0) ) 
+					if ( (options & tGrepOptions.goRegularExpressions) > 0 ? regex.IsMatch(Line) : NonregularMatch (Line, searchText, (options & tGrepOptions.goIgnoreCase) > 0) ) 
 					{
 						string resString = String.Format("  line {0:0000} -> {1}" + LBREAK, line_counter, Line);
 						resList = resList + resString;
@@ -135,10 +135,10 @@ namespace Grep
 			// prepare regular expressions if necessary
 			Regex regex = null;
 			RegexOptions regexOptions;
-			if ( (((int)options) & (int)tGrepOptions.goRegularExpressions) > 0 ) 
+			if ( (options & tGrepOptions.goRegularExpressions) > 0 ) 
 			{
 				regexOptions = RegexOptions.None;
-				if ((((int)options) & (int)tGrepOptions.goIgnoreCase) > 0 )
+				if ((options & tGrepOptions.goIgnoreCase) > 0 )
 					regexOptions |= RegexOptions.IgnoreCase;
 				regex = new Regex (searchText, regexOptions);
 			}
