@@ -123,7 +123,7 @@ public class FormMainTests : IDisposable
 		Thread.Sleep(300);
 		GrepThread.SearchThreader threader = Get<GrepThread.SearchThreader>("SearchThreader");
 		Form.Close(); // closing the window aborts the search too
-		Assert.False(((Thread)typeof(GrepThread.SearchThreader).GetField("tt", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(threader)).IsAlive);
+		Assert.False(((Thread)typeof(GrepThread.SearchThreader).GetField("FThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(threader)).IsAlive);
 	}
 
 	[Fact]

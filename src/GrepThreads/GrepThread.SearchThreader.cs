@@ -5,7 +5,7 @@ namespace GrepThread
 {
 	public class SearchThreader : Grep.Grep
 	{
-		Thread tt;
+		Thread FThread;
 		String SearchText, PathText, FileMaskText;
 		tGrepOptions Options;
 		int FTotalCount;
@@ -53,15 +53,15 @@ namespace GrepThread
 
 		public void RunInThread()
 		{
-			this.tt = new Thread(new ThreadStart(this.Body));
-			this.tt.Start();
+			this.FThread = new Thread(new ThreadStart(this.Body));
+			this.FThread.Start();
 		}
 
 		public void Abort() 
 		{
-			this.tt.Abort();
+			this.FThread.Abort();
 			// wait for the thread to terminate
-			this.tt.Join();
+			this.FThread.Join();
 		}
 
 		private void Body()
